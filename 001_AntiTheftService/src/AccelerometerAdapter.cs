@@ -1,11 +1,14 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.Timers;
 using HidAccelerometer;
 using AntiTheft.Utilities;
 
 namespace AntiTheftService
 {
+    public delegate void MotionDetectedHandler(object sender, MotionDetectedArgs e);
+
     public sealed partial class AccelerometerAdapter : IDisposable
     {
         #region Private Fields
@@ -77,6 +80,47 @@ namespace AntiTheftService
         #endregion
 
         #region Public Methods/Properties
+        /// <summary>
+        /// Opens the accelerometer by the hex VendorId and ProductId. Without a device the error is
+        /// logged and moAccelerometer stays null, so ArmWake and DisarmWake do nothing.
+        /// </summary>
+        public void Init()
+        {
+            moAccelerometer = new Accelerometer();
+            if (!moAccelerometer.FindHidDevice(int.Parse(VendorId, NumberStyles.HexNumber), int.Parse(ProductId, NumberStyles.HexNumber)))
+            {
+                moATLog.WriteEntry("The Accelerometer device not found [VID=" + VendorId + ", PID=" + ProductId + "]", EventLogEntryType.Error);
+                moAccelerometer = null;
+                return;
+            }
+
+            if (meMode == Constants.AccelerometerMode.POLL_AWAKE)
+            {
+                // Started by ArmWake, stopped by DisarmWake
+                mtPoll = new System.Timers.Timer(200);
+                mtPoll.Elapsed += new ElapsedEventHandler(mtPoll_Elapsed);
+            }
+            else
+            {
+                moAccelerometer.Reading += new ReadingEventHandler(moAccelerometer_Reading);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (mtPoll != null)
+            {
+                mtPoll.Stop();
+                mtPoll.Dispose();
+                mtPoll = null;
+            }
+            if (moAccelerometer != null)
+            {
+                moAccelerometer.Reading -= new ReadingEventHandler(moAccelerometer_Reading);
+                moAccelerometer = null;
+            }
+        }
+
         public ATConfiguration configuration
         {
             get { return moConfiguration; }

@@ -1,0 +1,77 @@
+using System;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+
+namespace Tests
+{
+    /// <summary>
+    /// The stand-ins' inputs for this test run: the SENS and WMI pipes, the accelerometer's device
+    /// file and the event log folder. Set before any stand-in or event log is first used.
+    /// </summary>
+    internal static class TestEnvironment
+    {
+        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "tablet-tests-" + Process.GetCurrentProcess().Id);
+        public static readonly string DeviceFile = Path.Combine(Folder, "accel.txt");
+        private static readonly string LogFolder = Path.Combine(Folder, "log", "Application");
+
+        static TestEnvironment()
+        {
+            Directory.CreateDirectory(Folder);
+            foreach (string pipe in new[] { "SENS_PIPE", "WMI_PIPE" })
+            {
+                string path = Path.Combine(Folder, pipe.ToLowerInvariant());
+                Process.Start("mkfifo", path).WaitForExit();
+                Environment.SetEnvironmentVariable(pipe, path);
+            }
+            Environment.SetEnvironmentVariable("HID_ACCEL_FILE", DeviceFile);
+            Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Folder, "log"));
+        }
+
+        public static void Ensure()
+        {
+        }
+
+        /// <summary>Writes one line into the pipe named by the variable.</summary>
+        public static void Send(string pipe, string line)
+        {
+            using (StreamWriter writer = new StreamWriter(new FileStream(Environment.GetEnvironmentVariable(pipe), FileMode.Open, FileAccess.Write, FileShare.ReadWrite)))
+                writer.Write(line + "\n");
+        }
+
+        public static void Device(float x, float y, float z, bool calibrated = true)
+        {
+            File.WriteAllText(DeviceFile, string.Format(CultureInfo.InvariantCulture, "8086 101b {0} 10 {1} {2} {3}", calibrated ? 1 : 0, x, y, z));
+        }
+
+        public static void ClearLog()
+        {
+            if (Directory.Exists(LogFolder))
+                Directory.Delete(LogFolder, true);
+        }
+
+        /// <summary>All event log entries written since ClearLog, oldest first.</summary>
+        public static string Logged()
+        {
+            if (!Directory.Exists(LogFolder))
+                return "";
+            return string.Join("\n", Directory.GetFiles(LogFolder, "*.log")
+                .OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f)))
+                .Select(f => File.ReadAllText(f)));
+        }
+
+        public static bool WaitFor(Func<bool> condition, int milliseconds = 5000)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            while (!condition())
+            {
+                if (DateTime.Now > end)
+                    return false;
+                Thread.Sleep(50);
+            }
+            return true;
+        }
+    }
+}
