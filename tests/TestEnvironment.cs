@@ -15,6 +15,7 @@ namespace Tests
     {
         public static readonly string Folder = Path.Combine(Path.GetTempPath(), "tablet-tests-" + Process.GetCurrentProcess().Id);
         public static readonly string DeviceFile = Path.Combine(Folder, "accel.txt");
+        public static readonly string DisplayFile = Path.Combine(Folder, "display.txt");
         private static readonly string LogFolder = Path.Combine(Folder, "log", "Application");
 
         static TestEnvironment()
@@ -27,6 +28,7 @@ namespace Tests
                 Environment.SetEnvironmentVariable(pipe, path);
             }
             Environment.SetEnvironmentVariable("HID_ACCEL_FILE", DeviceFile);
+            Environment.SetEnvironmentVariable("USER32_DISPLAY_FILE", DisplayFile);
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Folder, "log"));
         }
 

@@ -112,7 +112,6 @@ namespace AutoRotateScreen
             this.CausesValidation = false;
             this.ClientSize = new System.Drawing.Size(12, 13);
             this.ControlBox = false;
-            this.Enabled = false;
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Location = new System.Drawing.Point(5000, 0);

@@ -295,6 +295,14 @@ namespace AutoRotateScreen
         {
         }
 
+        /// <summary>
+        /// Joins the readings of the current sensor connection to OnAccelReading.
+        /// </summary>
+        private void SetupEvents()
+        {
+            moAccelUtils.Reading += new ReadingEventHandler(OnAccelReading);
+        }
+
 
         /*
             Dispose the AccerlometerUtil handle
@@ -749,7 +757,9 @@ namespace AutoRotateScreen
         //exit 
         private void exitToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            Application.Exit();
+            // Closing the main form ends Application.Run and raises FormClosed, which saves the
+            // settings; Mono's Application.Exit closes forms without raising FormClosed.
+            this.Close();
         }
 
         #endregion
