@@ -50,9 +50,11 @@ namespace Tests
         /// <summary>The shipped configuration with one setting's value replaced.</summary>
         private static void WriteConfig(string setting, string value)
         {
-            File.WriteAllText(Utils.ATConfigurationFile, Regex.Replace(Shipped, "(<" + setting + " [^>]*value=\")[^\"]*", "${1}" + value));
+            File.WriteAllText(Utils.ATConfigurationFile, Shipped);
+            SetConfig(setting, value);
         }
 
+        /// <summary>Rewrites the configuration file in place with one setting's value replaced.</summary>
         private static void SetConfig(string setting, string value)
         {
             string text = File.ReadAllText(Utils.ATConfigurationFile);
@@ -90,6 +92,15 @@ namespace Tests
             Send("SENS_PIPE", line);
         }
 
+        private void StartArmAndShake()
+        {
+            Start();
+            Sens("DisplayLock alice");
+            Assert.True(StatusBecomes("ARMED"));
+            Device(0, 0, 1.5f);
+            Assert.True(StatusBecomes("TRIGGERED"));
+        }
+
         [Fact]
         public void StartInitialisesTheManagerAndStopIsLogged()
         {
@@ -124,11 +135,7 @@ namespace Tests
         [Fact]
         public void MotionWhileArmedSoundsTheAlarmAndUnlockSilencesIt()
         {
-            Start();
-            Sens("DisplayLock alice");
-            Assert.True(StatusBecomes("ARMED"));
-            Device(0, 0, 1.5f);
-            Assert.True(StatusBecomes("TRIGGERED"));
+            StartArmAndShake();
             Assert.Equal(Alarm.Status.On, AlarmStatus());
             Assert.Contains("MOTION DETECTED", Logged());
 
@@ -222,11 +229,7 @@ namespace Tests
         [Fact]
         public void CustomCommandDisarmsAnAlarmThatSoundsWhileDisarmed()
         {
-            Start();
-            Sens("DisplayLock alice");
-            Assert.True(StatusBecomes("ARMED"));
-            Device(0, 0, 1.5f);
-            Assert.True(StatusBecomes("TRIGGERED"));
+            StartArmAndShake();
             Device(0, 0, 1);
             SetConfig("BootAlarmStatus", "DISARMED");
             Assert.True(WaitFor(() => ATConfigurationField().BootAlarmStatus.value == "DISARMED"));

@@ -189,21 +189,23 @@ namespace Tests
         public void AboutOpensTheDialog()
         {
             Start();
-            app.BeginInvoke(new Action(() => ((ToolStripMenuItem)Field("aboutToolStripMenuItem")).PerformClick()));
+            IAsyncResult click = app.BeginInvoke(new Action(() => ((ToolStripMenuItem)Field("aboutToolStripMenuItem")).PerformClick()));
             Form about = OpenForm(f => f.GetType().Name == "About");
             Assert.NotNull(about);
             Assert.Contains("Auto Rotate Screen", about.Controls.OfType<Label>().Single().Text);
             about.Invoke(new Action(about.Close));
+            app.EndInvoke(click);
         }
 
         [Fact]
         public void HelpLooksForTheHelpFileAndReportsThatMonoCannotOpenIt()
         {
             Start();
-            app.BeginInvoke(new Action(() => ((ToolStripMenuItem)Field("helpToolStripMenuItem")).PerformClick()));
+            IAsyncResult click = app.BeginInvoke(new Action(() => ((ToolStripMenuItem)Field("helpToolStripMenuItem")).PerformClick()));
             Form message = OpenForm(f => f.Text == "Auto Rotate Screen");
             Assert.NotNull(message);
             message.Invoke(new Action(message.Close));
+            app.EndInvoke(click);
             Assert.Contains("Open Help file: AutoRotateScreen.htm", Logged());
         }
 
