@@ -50,15 +50,19 @@ namespace Tests
         /// <summary>The shipped configuration with one setting's value replaced.</summary>
         private static void WriteConfig(string setting, string value)
         {
-            File.WriteAllText(Utils.ATConfigurationFile, Shipped);
-            SetConfig(setting, value);
+            Rewrite(Shipped, setting, value);
         }
 
         /// <summary>Rewrites the configuration file in place with one setting's value replaced.</summary>
         private static void SetConfig(string setting, string value)
         {
-            string text = File.ReadAllText(Utils.ATConfigurationFile);
-            File.WriteAllText(Utils.ATConfigurationFile, Regex.Replace(text, "(<" + setting + " [^>]*value=\")[^\"]*", "${1}" + value));
+            using (StreamReader reader = new StreamReader(new FileStream(Utils.ATConfigurationFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                Rewrite(reader.ReadToEnd(), setting, value);
+        }
+
+        private static void Rewrite(string text, string setting, string value)
+        {
+            WriteShared(Utils.ATConfigurationFile, Regex.Replace(text, "(<" + setting + " [^>]*value=\")[^\"]*", "${1}" + value));
         }
 
         private static string Status()

@@ -55,12 +55,14 @@ namespace Tests
             app = (AutoRotate)Current.GetValue(null);
         }
 
-        /// <summary>Exit from the menu; the next start may then take the single-instance mutex.</summary>
+        /// <summary>Exit from the menu, then what ending the process would free: the single-instance
+        /// mutex and the sensor connection.</summary>
         private void Exit()
         {
             Click("exitToolStripMenuItem");
             Assert.True(ui.Join(5000));
             ((Mutex)Field("mSingleInstanceMutex")).Close();
+            app.Dispose();
         }
 
         private object Field(string name)

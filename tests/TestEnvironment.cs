@@ -45,23 +45,38 @@ namespace Tests
 
         public static void Device(float x, float y, float z, bool calibrated = true)
         {
-            File.WriteAllText(DeviceFile, string.Format(CultureInfo.InvariantCulture, "8086 101b {0} 10 {1} {2} {3}", calibrated ? 1 : 0, x, y, z));
+            WriteShared(DeviceFile, string.Format(CultureInfo.InvariantCulture, "8086 101b {0} 10 {1} {2} {3}", calibrated ? 1 : 0, x, y, z));
         }
 
+        /// <summary>Writes a file that a program of this process may be reading at the time.</summary>
+        public static void WriteShared(string path, string text)
+        {
+            using (StreamWriter writer = new StreamWriter(new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.ReadWrite)))
+                writer.Write(text);
+        }
+
+        private static int logMark;
+
+        /// <summary>Entries are files numbered 1, 2, ...; later calls of Logged skip those so far.</summary>
         public static void ClearLog()
         {
-            if (Directory.Exists(LogFolder))
-                Directory.Delete(LogFolder, true);
+            logMark = Entries().Select(f => Number(f)).DefaultIfEmpty(0).Max();
         }
 
         /// <summary>All event log entries written since ClearLog, oldest first.</summary>
         public static string Logged()
         {
-            if (!Directory.Exists(LogFolder))
-                return "";
-            return string.Join("\n", Directory.GetFiles(LogFolder, "*.log")
-                .OrderBy(f => int.Parse(Path.GetFileNameWithoutExtension(f)))
-                .Select(f => File.ReadAllText(f)));
+            return string.Join("\n", Entries().Where(f => Number(f) > logMark).OrderBy(Number).Select(f => File.ReadAllText(f)));
+        }
+
+        private static string[] Entries()
+        {
+            return Directory.Exists(LogFolder) ? Directory.GetFiles(LogFolder, "*.log") : new string[0];
+        }
+
+        private static int Number(string entry)
+        {
+            return int.Parse(Path.GetFileNameWithoutExtension(entry));
         }
 
         public static bool WaitFor(Func<bool> condition, int milliseconds = 5000)

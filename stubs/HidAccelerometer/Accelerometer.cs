@@ -140,7 +140,8 @@ namespace HidAccelerometer
             string[] fields;
             try
             {
-                fields = File.ReadAllText(path).Split(new char[] { ' ', '\t', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
+                using (StreamReader device = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete)))
+                    fields = device.ReadToEnd().Split(new char[] { ' ', '\t', '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries);
             }
             catch (IOException)
             {
