@@ -75,10 +75,20 @@ namespace Tests
             return WaitFor(() => Status() == status);
         }
 
+        private static T ManagerField<T>(string name)
+        {
+            return (T)typeof(ATServiceManager).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ATServiceManager.GetATServiceManager());
+        }
+
         private static Alarm.Status AlarmStatus()
         {
-            object alarm = typeof(ATServiceManager).GetField("moAlarm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ATServiceManager.GetATServiceManager());
-            return ((Alarm)alarm).status;
+            return ManagerField<Alarm>("moAlarm").status;
+        }
+
+        /// <summary>The settings as the manager last loaded them.</summary>
+        private static SystemOptionSettings LoadedSettings()
+        {
+            return ManagerField<ATConfiguration>("moATConfiguration").AntiTheftConfiguration.SystemOptionSettings;
         }
 
         /// <summary>A new service process: a fresh manager singleton, then OnStart.</summary>
@@ -153,7 +163,7 @@ namespace Tests
         {
             Start();
             SetConfig("OnScreenLockSetting", "false");
-            Assert.True(WaitFor(() => !(bool)ATConfigurationField().OnScreenLockSetting.valueObject));
+            Assert.True(WaitFor(() => !(bool)LoadedSettings().OnScreenLockSetting.valueObject));
             Sens("DisplayLock alice");
             Thread.Sleep(500);
             Assert.Equal("DISARMED", Status());
@@ -171,12 +181,6 @@ namespace Tests
             Assert.True(StatusBecomes("ARMED"));
             Sens("DisplayUnlock alice");
             Assert.True(StatusBecomes("DISARMED"));
-        }
-
-        private static SystemOptionSettings ATConfigurationField()
-        {
-            object config = typeof(ATServiceManager).GetField("moATConfiguration", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(ATServiceManager.GetATServiceManager());
-            return ((ATConfiguration)config).AntiTheftConfiguration.SystemOptionSettings;
         }
 
         [Fact]
@@ -236,7 +240,7 @@ namespace Tests
             StartArmAndShake();
             Device(0, 0, 1);
             SetConfig("BootAlarmStatus", "DISARMED");
-            Assert.True(WaitFor(() => ATConfigurationField().BootAlarmStatus.value == "DISARMED"));
+            Assert.True(WaitFor(() => LoadedSettings().BootAlarmStatus.value == "DISARMED"));
             Assert.Equal(Alarm.Status.On, AlarmStatus());
 
             service.Command(1);
