@@ -158,6 +158,31 @@ namespace Tests
             Assert.Equal(Alarm.Status.Off, AlarmStatus());
         }
 
+        /// <summary>A motion and an unlock at the same moment: whichever comes first, the alarm ends
+        /// off and DISARMED stays saved.</summary>
+        [Fact]
+        public void AMotionMeetingAnUnlockLeavesTheAlarmDisarmed()
+        {
+            Start();
+            ATServiceManager manager = ATServiceManager.GetATServiceManager();
+            MethodInfo motion = typeof(ATServiceManager).GetMethod("AccelerometerMotionDetected", BindingFlags.NonPublic | BindingFlags.Instance);
+            MethodInfo unlock = typeof(ATServiceManager).GetMethod("SensLogon_DisplayUnlock", BindingFlags.NonPublic | BindingFlags.Instance);
+            object shaken = Activator.CreateInstance(typeof(MotionDetectedArgs), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { 1.5f }, null);
+            for (int i = 0; i < 50; i++)
+            {
+                SetConfig("BootAlarmStatus", "ARMED");
+                Assert.True(WaitFor(() => LoadedSettings().BootAlarmStatus.value == "ARMED"));
+                Barrier together = new Barrier(2);
+                Thread shake = new Thread(() => { together.SignalAndWait(); motion.Invoke(manager, new object[] { null, shaken }); });
+                shake.Start();
+                together.SignalAndWait();
+                unlock.Invoke(manager, new object[] { "alice" });
+                shake.Join();
+                Assert.Equal("DISARMED", Status());
+                Assert.Equal(Alarm.Status.Off, AlarmStatus());
+            }
+        }
+
         [Fact]
         public void ConfigurationChangesAreFollowed()
         {

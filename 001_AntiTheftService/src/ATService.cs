@@ -23,7 +23,7 @@ namespace AntiTheftService
         private ATServiceManager moATSvcMgr;
 
         [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
-        internal static extern int SHGetLocalizedName(string pszPath, string pszResModule, int cch, int pidsRes);
+        internal static extern int SHGetLocalizedName(string pszPath, System.Text.StringBuilder pszResModule, int cch, out int pidsRes);
 
         protected override void Dispose(bool disposing)
         {
@@ -184,14 +184,14 @@ namespace AntiTheftService
 
             // The buffer is 256 characters to match the cch argument. On a non-zero return, a
             // warning is logged and an empty string is returned.
-            string buff = new string('\0', 256);
+            System.Text.StringBuilder buff = new System.Text.StringBuilder(256);
 
-            if (SHGetLocalizedName(theName, buff, 256, nRes) != 0)
+            if (SHGetLocalizedName(theName, buff, 256, out nRes) != 0)
             {
                 evtATService.WriteEntry("Anti-Theft Service - WARNING: Failed to get the localized name from the OS: " + theName + "Error: " + Marshal.GetLastWin32Error().ToString(), System.Diagnostics.EventLogEntryType.Warning);
-                buff = "";
+                buff.Length = 0;
             }
-            return buff;
+            return buff.ToString();
         }
 
         // The main entry point for the process

@@ -359,7 +359,8 @@ namespace AntiTheftService
 
         /// <summary>
         /// Holds the lock for the whole disarm. The accelerometer stops first so no new reading
-        /// arrives while the alarm is switched off and DISARMED is saved.
+        /// arrives while the alarm is switched off and DISARMED is saved. The saved copy becomes
+        /// the loaded configuration at once, so a SoundAlarm that waited for the lock sees DISARMED.
         /// </summary>
         private bool DisarmAlarm()
         {
@@ -368,10 +369,10 @@ namespace AntiTheftService
             {
                 mbDisarming = true;
 
-                moAccelerometer.DisarmWake();
-
                 try
                 {
+                    moAccelerometer.DisarmWake();
+
                     moAlarm.Off();
                     if (moATConfiguration.AntiTheftConfiguration.SystemOptionSettings.BootAlarmStatus.value != "DISARMED")
                     {
@@ -379,6 +380,7 @@ namespace AntiTheftService
                         ATConfiguration aux_cfg = (ATConfiguration)moATConfiguration.copy();
                         aux_cfg.AntiTheftConfiguration.SystemOptionSettings.BootAlarmStatus.value = "DISARMED";
                         retVal = aux_cfg.save();
+                        moATConfiguration = aux_cfg;
                     }
                     retVal = true;
                 }
@@ -388,8 +390,8 @@ namespace AntiTheftService
                     retVal = false;
                 }
 
-                // Cleared after the try/catch, so a failed Off or save does not leave SoundAlarm
-                // blocked.
+                // Cleared after the try/catch, so a failed DisarmWake, Off or save does not leave
+                // SoundAlarm blocked.
                 mbDisarming = false;
             }
 
@@ -398,13 +400,15 @@ namespace AntiTheftService
         }
 
         /// <summary>
-        /// Not locked. ARMED turns the alarm on and saves TRIGGERED. TRIGGERED (restored after a
-        /// reboot) turns it on without saving. Any other status forces it off.
+        /// Takes the lock that DisarmAlarm holds, so a disarm runs wholly before or after it.
+        /// ARMED turns the alarm on and saves TRIGGERED. TRIGGERED (restored after a reboot) turns
+        /// it on without saving. Any other status forces it off.
         /// </summary>
         private bool SoundAlarm()
         {
             bool retVal = false;
-
+          lock (this)
+          {
             if (InDisarming == true)
             {
                 melATLog.WriteEntry("SoundAlarm() ignore while in Disarming");
@@ -448,7 +452,7 @@ namespace AntiTheftService
                 melATLog.WriteEntry("SoundAlarm Exception - " + ex.ToString(), EventLogEntryType.Error);
                 retVal = false;
             }
-
+          }
 
             return retVal;
         }
@@ -528,11 +532,13 @@ namespace AntiTheftService
         /// </summary>
         public void StopService()
         {
-             ServiceController ctl = new ServiceController(Properties.Settings.Default.ATServiceName);
-             if (ctl.CanStop == true)
+             using (ServiceController ctl = new ServiceController(Properties.Settings.Default.ATServiceName))
              {
-                 ctl.Stop();
-                 Dispose();
+                 if (ctl.CanStop == true)
+                 {
+                     ctl.Stop();
+                     Dispose();
+                 }
              }
              if (moPowerEventWatcher != null)
                      moPowerEventWatcher.Stop();

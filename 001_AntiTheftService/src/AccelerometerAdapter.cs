@@ -227,6 +227,7 @@ namespace AntiTheftService
                     moATLog.WriteEntry("WARNINGS: The Accelerometer is not calibrated.\nPlease re-calibrate and restart your system", EventLogEntryType.Error);
                     bReportAccelNotCalibrated = true;
                 }
+                System.Runtime.InteropServices.Marshal.ReleaseComObject(oRead);
                 return;
             }
             else
