@@ -56,13 +56,12 @@ namespace Tests
         }
 
         /// <summary>Exit from the menu, then what ending the process would free: the single-instance
-        /// mutex and the sensor connection.</summary>
+        /// mutex.</summary>
         private void Exit()
         {
             Click("exitToolStripMenuItem");
             Assert.True(ui.Join(5000));
             ((Mutex)Field("mSingleInstanceMutex")).Close();
-            app.Dispose();
         }
 
         private object Field(string name)
@@ -105,12 +104,16 @@ namespace Tests
             Assert.NotNull(Field("moAccelUtils"));
             Assert.Contains("Application started", Logged());
 
+            AutoRotateScreen.Properties.Settings.Default.LaunchOnStartup = false;
+            AutoRotateScreen.Properties.Settings.Default.Save();
             bool closed = false;
             AutoRotate second = OnUi(() => new AutoRotate(false));
             second.FormClosed += (sender, e) => closed = true;
             OnUi(() => { second.Show(); return 0; });
             Assert.True(WaitFor(() => closed));
             Assert.Same(app, Current.GetValue(null));
+            AutoRotateScreen.Properties.Settings.Default.Reload();
+            Assert.False(AutoRotateScreen.Properties.Settings.Default.LaunchOnStartup);
             ((Mutex)typeof(AutoRotate).GetField("mSingleInstanceMutex", Members).GetValue(second)).Close();
         }
 

@@ -305,9 +305,9 @@ namespace AutoRotateScreen
 
 
         /*
-            Dispose the AccerlometerUtil handle
+            Dispose the AccerlometerUtil handle; the form's Dispose(bool) calls it
         */
-        public void Dispose()
+        public void DisposeAccelerometer()
         {
             // Clearing the field makes a second call do nothing.
             if (moAccelUtils != null)
@@ -780,15 +780,18 @@ namespace AutoRotateScreen
 
         /// <summary>
         /// Saves the state as it is at close, so a run whose sensor failed saves Enabled as false.
-        /// ReleaseMutex must run on the thread that took the mutex; this handler and the
-        /// constructor both run on the UI thread.
+        /// A second instance skipped setup and saves nothing. ReleaseMutex must run on the thread
+        /// that took the mutex; this handler and the constructor both run on the UI thread.
         /// </summary>
         private void AutoRotate_FormClosed(object sender, FormClosedEventArgs e)
         {
             //save settings
-            Properties.Settings.Default.LaunchOnStartup = mAutoRotateAtLaunch;
-            Properties.Settings.Default.Enabled = mAutoRotateEnabled;
-            Properties.Settings.Default.Save();
+            if (mSingleInstance == true)
+            {
+                Properties.Settings.Default.LaunchOnStartup = mAutoRotateAtLaunch;
+                Properties.Settings.Default.Enabled = mAutoRotateEnabled;
+                Properties.Settings.Default.Save();
+            }
 
             if (mSingleInstance == true)
                 mSingleInstanceMutex.ReleaseMutex();
@@ -826,7 +829,15 @@ namespace AutoRotateScreen
             {
                 // XLRCAL_EVENT doesn't exist, so try and create it
                 // The constructor will throw an exception if the event is restricted to Local System only.
-                mXlrCalEvent = new EventWaitHandle(false, EventResetMode.AutoReset, XLRCAL_EVENT_NAME);
+                try
+                {
+                    mXlrCalEvent = new EventWaitHandle(false, EventResetMode.AutoReset, XLRCAL_EVENT_NAME);
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    // no right to create the event either, so run without the monitor
+                    return;
+                }
                 if (mXlrCalEvent == null) // must have failed, so just return
                 {
                     return;
@@ -847,8 +858,9 @@ namespace AutoRotateScreen
 
         /// <summary>
         /// Runs on the background thread. Each signal checks calibration with a separate COM object
-        /// and, if calibrated, reconnects, then re-enables rotation only if it was on. These calls
-        /// run on this thread; only SetMenu moves its work to the UI thread.
+        /// on this thread and, if calibrated, reconnects, then re-enables rotation only if it was
+        /// on. Those two run on the UI thread, like the menu and the double-click, so they do not
+        /// interleave with a toggle.
         /// </summary>
         public static void MonitorEventThreadProc(object data)
         {
@@ -882,13 +894,16 @@ namespace AutoRotateScreen
                     LogEvent("MonitorEventThreadProc processed event - calibrated: " + calibrationStatus.ToString(), EventLogEntryType.Information);
                     if (calibrationStatus)
                     {
-                        ARS.CreateNewAccelConnection(true);
-                        // Also false when the reconnect just failed, since that path clears the
-                        // flag.
-                        if (ARS.mAutoRotateEnabled == true)
+                        ARS.Invoke(new InvokeDelegate(delegate
                         {
-                            ARS.EnableRotate(false);
-                        }
+                            ARS.CreateNewAccelConnection(true);
+                            // Also false when the reconnect just failed, since that path clears
+                            // the flag.
+                            if (ARS.mAutoRotateEnabled == true)
+                            {
+                                ARS.EnableRotate(false);
+                            }
+                        }));
                     }
                 }
             }
