@@ -791,10 +791,9 @@ namespace AutoRotateScreen
                 Properties.Settings.Default.LaunchOnStartup = mAutoRotateAtLaunch;
                 Properties.Settings.Default.Enabled = mAutoRotateEnabled;
                 Properties.Settings.Default.Save();
-            }
 
-            if (mSingleInstance == true)
                 mSingleInstanceMutex.ReleaseMutex();
+            }
 
             LogEvent("Application closed", EventLogEntryType.Information);
         }
