@@ -1,5 +1,5 @@
 // Stand-in for the Windows Task Scheduler library, which this machine lacks. Only the members
-// that 003_TaskScheduler calls. Each saved task is a text file "<name>.job" of Key=Value lines
+// that TaskScheduler calls. Each saved task is a text file "<name>.job" of Key=Value lines
 // in the folder named by TASK_SCHEDULER_DIR (else a Tasks folder under the user's application
 // data), so a later run lists and deletes what an earlier run saved.
 using System;
