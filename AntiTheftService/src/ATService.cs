@@ -63,7 +63,7 @@ namespace AntiTheftService
             InitializeComponent();
 
             moATSvcMgr = ATServiceManager.GetATServiceManager();
-            moATSvcMgr.InitalizeEvenLogging(evtATService);
+            moATSvcMgr.InitializeEventLogging(evtATService);
 
             evtATService.WriteEntry("The Anti-Theft Service CREATED", System.Diagnostics.EventLogEntryType.Information);
         }

@@ -65,7 +65,7 @@ namespace AntiTheftService
         /// <summary>
         /// Must run before Init. Init and every handler write to melATLog without a null check.
         /// </summary>
-        public void InitalizeEvenLogging(EventLog log)
+        public void InitializeEventLogging(EventLog log)
         {
             if (log == null)
                 throw new Exception("Missing Event Log parameter; Cannot be null.");

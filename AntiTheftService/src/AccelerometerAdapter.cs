@@ -26,9 +26,9 @@ namespace AntiTheftService
         /// and 0.9 does not.
         /// </summary>
         private float[] marrfThresholds = new float[2];
-        private float miSensitivityLow = 0;
-        private float miSensitivityHigh = 0;
-        private DateTime mbPreviousMotionTime = DateTime.Now;
+        private float mfSensitivityLow = 0;
+        private float mfSensitivityHigh = 0;
+        private DateTime mPreviousMotionTime = DateTime.Now;
         /// <summary>
         /// Measured in DateTime ticks (100 ns): 10 * 1000 * 1000 = 10,000,000 ticks = 1 second. The
         /// constructor replaces it with the configured value.
@@ -67,8 +67,8 @@ namespace AntiTheftService
             // Unboxing casts: a configuration value stored with another type throws
             // InvalidCastException here.
             mMotionsSpanTime = (int)moConfiguration.AntiTheftConfiguration.SystemOptionSettings.MotionsSpanTime.valueObject;
-            miSensitivityHigh = (float)moConfiguration.AntiTheftConfiguration.ShockDetectionSettings.HiSensitivity.valueObject;
-            miSensitivityLow = (float)moConfiguration.AntiTheftConfiguration.ShockDetectionSettings.LowSensitivity.valueObject;
+            mfSensitivityHigh = (float)moConfiguration.AntiTheftConfiguration.ShockDetectionSettings.HiSensitivity.valueObject;
+            mfSensitivityLow = (float)moConfiguration.AntiTheftConfiguration.ShockDetectionSettings.LowSensitivity.valueObject;
             CalculateThresholds();
             Init();
         }
@@ -174,18 +174,18 @@ namespace AntiTheftService
         /// </summary>
         private void CalculateThresholds()
         {
-            if (miSensitivityLow > 0)
+            if (mfSensitivityLow > 0)
             {
-                marrfThresholds[0] = miSensitivityLow;
+                marrfThresholds[0] = mfSensitivityLow;
             }
             else
             {
                 marrfThresholds[0] = Utils.Round((float)0.82);
             }
 
-            if (miSensitivityHigh > 0)
+            if (mfSensitivityHigh > 0)
             {
-                marrfThresholds[1] = miSensitivityHigh;
+                marrfThresholds[1] = mfSensitivityHigh;
             }
             else
             {
@@ -300,16 +300,16 @@ namespace AntiTheftService
             else if (bMotion) // first time into range
             {
                 mbPreviousMotionDetected = true;
-                mbPreviousMotionTime = oCurrentTime;
+                mPreviousMotionTime = oCurrentTime;
                 moATLog.WriteEntry("Recorded the 1st motion - level: " + Utils.Round(oRead.Magnitude));
             }
             else if (mbPreviousMotionDetected) // 1st time out of range; check on current time to clear if needed
             {
-                long TickSpan = oCurrentTime.Ticks - mbPreviousMotionTime.Ticks;
+                long TickSpan = oCurrentTime.Ticks - mPreviousMotionTime.Ticks;
                 if (TickSpan > mMotionsSpanTime) // motion has been cleared we see more than out of range continuously
                 {
                     mbPreviousMotionDetected = false;
-                    moATLog.WriteEntry("Reset 1st motion since: " + mbPreviousMotionTime.ToLongTimeString() + " - current level: " + Utils.Round(oRead.Magnitude));
+                    moATLog.WriteEntry("Reset 1st motion since: " + mPreviousMotionTime.ToLongTimeString() + " - current level: " + Utils.Round(oRead.Magnitude));
                 }
              }
             System.Runtime.InteropServices.Marshal.ReleaseComObject(oRead); 
