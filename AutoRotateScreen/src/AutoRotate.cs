@@ -225,9 +225,9 @@ namespace AutoRotateScreen
                 ManagementClass mc = new ManagementClass("Win32_ComputerSystem");
                 // With several instances the last model wins. With none, strModel stays null, the
                 // Length check throws and the catch applies the general settings.
-                foreach (ManagementObject moTemp1 in mc.GetInstances())
+                foreach (ManagementObject moComputerSystem in mc.GetInstances())
                 {
-                    strModel = moTemp1["Model"].ToString();
+                    strModel = moComputerSystem["Model"].ToString();
                 }
 
 
@@ -305,7 +305,7 @@ namespace AutoRotateScreen
 
 
         /*
-            Dispose the AccerlometerUtil handle; the form's Dispose(bool) calls it
+            Dispose the AccelerometerUtil handle; the form's Dispose(bool) calls it
         */
         public void DisposeAccelerometer()
         {
