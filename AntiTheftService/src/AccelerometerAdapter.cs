@@ -180,7 +180,7 @@ namespace AntiTheftService
             }
             else
             {
-                marrfThresholds[0] = Utils.Round((float)0.82);
+                marrfThresholds[0] = Utils.Round(0.82f);
             }
 
             if (mfSensitivityHigh > 0)
@@ -189,7 +189,7 @@ namespace AntiTheftService
             }
             else
             {
-                marrfThresholds[1] = Utils.Round((float)1.05);
+                marrfThresholds[1] = Utils.Round(1.05f);
             }
 
             moATLog.WriteEntry("AT motions Threshold [" + marrfThresholds[0] + "]..[" + marrfThresholds[1] + "]" + " - MotionTimeSpan (in 100 nanoSec): " + mMotionsSpanTime);

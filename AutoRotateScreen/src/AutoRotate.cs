@@ -430,7 +430,7 @@ namespace AutoRotateScreen
             float gCalX, gCalY, gCalZ, gMag;
             float gxHat = 0, gyHat = 0, gzHat = 0, gRoll = 0;
             float gComponentAlongY;
-            float gPitch = 0, gFlatness = 0;
+            float gFlatness = 0;
             float fRoll, fPitch;
             float phi;
             float fRollDegrees, fPitchDegrees;
@@ -466,7 +466,7 @@ namespace AutoRotateScreen
             // For gyHat in [-1, 1] asin gives pitch in [-pi/2, pi/2]; e.g. 0.5 gives 30 degrees.
             // Roll is computed only while cos(pitch) exceeds 0.001, that is, while pitch is more
             // than about 0.06 degrees away from 90 degrees either way; otherwise roll stays 0.
-            gComponentAlongY = (float)Math.Asin((float)gyHat);
+            gComponentAlongY = (float)Math.Asin(gyHat);
 
             /* If + 90 or -90 degrees in the Y Axis (facing down or up . . . impossible)
              */
@@ -477,7 +477,7 @@ namespace AutoRotateScreen
                  * the Quotient of two numbers gyHat and gxHat (Well, actually gxHat is the xComponent of G Gravity, divided by the 
                  * magnitude of G, and Sign function is 1 if the first argument is positive or zero, or -1 if the first argument is negative
                  */
-                gRoll = (float)Math.Atan2((float)gxHat, (float)gzHat) + (float)(Math.PI);
+                gRoll = (float)Math.Atan2(gxHat, gzHat) + (float)(Math.PI);
             }
 
             //Convert from Radians to Degrees

@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using System.Windows.Forms;
 
 namespace AutoRotateScreen
 {
@@ -17,7 +16,6 @@ namespace AutoRotateScreen
         /// </summary>
         public bool ChangeDisplay(int displayOrientation)
         {
-            Screen aScreen = Screen.PrimaryScreen;
             int prevOrientation;
             bool bOrgLandscape, bNewLandscape;
 
@@ -76,7 +74,7 @@ namespace AutoRotateScreen
                 }
 
                 //set the new orientation
-                DevMode.dmOrientation = (short)displayOrientation;
+                DevMode.dmOrientation = displayOrientation;
 
 
                 int iRet = User_32.ChangeDisplaySettings(ref DevMode, 0);
