@@ -1,7 +1,6 @@
 namespace TaskScheduler
 {
     using System;
-    using System.Collections;
     using System.Runtime.InteropServices;
     using TaskSchedulerLib;
 
@@ -42,9 +41,9 @@ namespace TaskScheduler
             // path and keeps its original case.
             if (opCode.Equals(cmdUninstallStr))
             {
-                foreach (Task Task in theSchedulerObj.Tasks)
+                foreach (Task task in theSchedulerObj.Tasks)
                 {
-                    if (Task.Name.Equals(TaskScheduler.TheApp.Default.TaskName))
+                    if (task.Name.Equals(TaskScheduler.TheApp.Default.TaskName))
                     {
                         theSchedulerObj.Tasks.Delete(TaskScheduler.TheApp.Default.TaskName);
                         break;
@@ -64,9 +63,9 @@ namespace TaskScheduler
             {
                 // Only the first task with the configured name is deleted. The loop stops at once
                 // because the collection has just changed under the enumerator.
-                foreach (Task Task in theSchedulerObj.Tasks)
+                foreach (Task task in theSchedulerObj.Tasks)
                 {
-                    if( Task.Name.Equals(TaskScheduler.TheApp.Default.TaskName))
+                    if( task.Name.Equals(TaskScheduler.TheApp.Default.TaskName))
                     {
                         theSchedulerObj.Tasks.Delete(TaskScheduler.TheApp.Default.TaskName);
                         break;
@@ -121,29 +120,14 @@ namespace TaskScheduler
 
             Console.WriteLine("======================= TASK LIST ==================================");
 
-            // The enumerator is driven by hand so it can be disposed in the finally block, just as
-            // foreach would do.
-            IEnumerator enums = theSchedulerObj.Tasks.GetEnumerator();
-            try
+            foreach (Task tsk in theSchedulerObj.Tasks)
             {
-                while (enums.MoveNext())
+                Console.WriteLine(tsk.ToString());
+                foreach (Trigger trigger in tsk.Triggers)
                 {
-                    Task tsk = (Task)enums.Current;
-                    Console.WriteLine(tsk.ToString());
-                    foreach (Trigger trigger in tsk.Triggers)
-                    {
-                        Console.WriteLine(trigger.ToString());
-                    }
-                    Console.WriteLine();
+                    Console.WriteLine(trigger.ToString());
                 }
-            }
-            finally
-            {
-                IDisposable disposable = enums as IDisposable;
-                if (disposable != null)
-                {
-                    disposable.Dispose();
-                }
+                Console.WriteLine();
             }
 
             Console.WriteLine("TaskScheduler install task succeessfully");
